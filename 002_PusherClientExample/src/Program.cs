@@ -1,0 +1,49 @@
+using System;
+using SuperSocket.ClientEngine;
+
+namespace PusherClient.Example
+{
+    internal class Program
+    {
+        private static void Main(string[] args)
+        {
+            // Positional arguments: app key, channel, event. Each missing trailing argument falls
+            // back to its placeholder, so running with no arguments subscribes with a literal
+            // placeholder key.
+            string appId = args.Length > 0 ? args[0] : "YOUR_APP_KEY";
+            string channelName = args.Length > 1 ? args[1] : "my-channel";
+            string eventName = args.Length > 2 ? args[2] : "my-event";
+
+            Console.WriteLine("Example usage: PusherClient.Example.exe YOUR_APP_KEY my-channel my-event");
+            Console.WriteLine("Subscribing to app key '{0}', channel '{1}', event '{2}'", appId, channelName, eventName);
+
+            // The "{0}" in the URL template is left for Pusher to fill with the app key.
+            IPusher pusher = new Pusher(appId, "ws://ws.pusherapp.com/app/{0}?protocol=5&client=js&version=1.12.1&flash=false");
+
+            IChannel channel = pusher.Subscribe(channelName);
+            channel.Opened += delegate(object e, EventArgs h)
+            {
+                Console.WriteLine("Connection opened");
+            };
+            channel.Closed += delegate(object e, EventArgs h)
+            {
+                Console.WriteLine("Connection closed");
+            };
+            channel.Error += channel_Error;
+            channel.Bind(eventName, delegate(EventData data)
+            {
+                Console.WriteLine("An event was triggered with message: " + data.Message);
+            });
+
+            Console.WriteLine("Press any key to exit");
+            // ReadLine blocks the main thread so the process stays alive for event callbacks;
+            // despite the prompt, it returns only after Enter.
+            Console.ReadLine();
+        }
+
+        private static void channel_Error(object sender, ErrorEventArgs e)
+        {
+            Console.WriteLine("An error occured: " + e.Exception.Message);
+        }
+    }
+}
